@@ -169,7 +169,7 @@ namespace TelePrompter
             {
                 Functions.DelayCall(5000, () =>
                 {
-                    InfoWindow iw = new InfoWindow();
+                    InfoDialog iw = new InfoDialog();
                     iw.Show();
 
                     try
@@ -185,9 +185,10 @@ namespace TelePrompter
             }
 
             //
-            // start timer
+            // start timers
             //
             secondsTimer.Start();
+            mouseMoveTimer.Start();
         }
 
         private void CheckButtonForTextIndex()
@@ -515,12 +516,10 @@ namespace TelePrompter
         {
             if (sender == speeedSlider)
             {
-                // Data.speed is only updated while a storyboard exists. Before the first start,
-                // slider moves are not stored here.
+                Data.speed = (int)speeedSlider.Value;
+
                 if (sb != null)
                 {
-                    Data.speed = (int)speeedSlider.Value;
-
                     double speedDivide = (Data.speed) / 20.0;
 
                     sb.SetSpeedRatio(this, speedDivide);
@@ -704,9 +703,9 @@ namespace TelePrompter
 
             Functions.SetFont(textBox, Data.fontInfo);
             Functions.SetAlignment(textBox, Data.textAlignment);
-            Functions.SetMarkerAttribs(markerBorder, textBox, Data.markerLines);
             Functions.SetMargin(textBox, Data.margin);
             Functions.SetLineHeight(textBox, Data.lineHeight);
+            Functions.SetMarkerAttribs(markerBorder, textBox, Data.markerLines);
             Functions.SetBackgroundColor(Data.bgColor, false);
             Functions.SetTextColor(textBox, Data.fontInfo.ColorBrush.Color);
             Functions.SetMarkerColor(markerBorder, Data.markerColor);
@@ -721,7 +720,7 @@ namespace TelePrompter
         private void LoadText()
         {
             // An unactivated copy past its trial shows a fixed notice instead of any script.
-            if (License.IsActivated == false && License.DaysLeft < 0)
+            if (License.IsActivated == false && License.DaysLeft < 1)
             {
                 textBox.Text = "\r\n* * *\r\n\r\n感谢您试用 TelePrompter\r\n\r\n试用期已过\r\n\r\n请访问 www.vendor.example\r\n\r\n* * *";
                 Functions.showMessage("试用期已过", 3);
