@@ -8,11 +8,11 @@ namespace TelePrompter
     /// </summary>
     public class FontInfo
     {
-        public FontFamily FontFamily { get; set; }
-        public double Size { get; set; }
-        public FontStyle Style { get; set; }
-        public FontStretch Stretch { get; set; }
-        public FontWeight Weight { get; set; }
+        public FontFamily FontFamily { get; }
+        public double Size { get; }
+        public FontStyle Style { get; }
+        public FontStretch Stretch { get; }
+        public FontWeight Weight { get; }
         public SolidColorBrush ColorBrush { get; set; }
 
         public FontInfo(FontFamily fontFamily, double size, FontStyle style, FontStretch stretch, FontWeight weight, SolidColorBrush colorBrush)
