@@ -375,9 +375,10 @@ namespace TelePrompter
 
             sb.Children.Add(anim);
 
-            // The handler reads the animationID field when Completed fires, not the value it had
-            // when this storyboard was created.
-            sb.Completed += (sender, e) => { loopCompleted(sender, e, animationID); };
+            // The handler gets the id this storyboard was created with, so a stale completion
+            // does not restart the scroll.
+            int id = animationID;
+            sb.Completed += (sender, e) => { loopCompleted(sender, e, id); };
 
             sb.Begin(this, true);
 
