@@ -128,7 +128,7 @@ namespace TelePrompter
 
             Functions.SetTheme();
             CheckButtonForTextIndex();
-            speeedSlider.Value = Data.speed;
+            speedSlider.Value = Data.speed;
 
             //
             // load content
@@ -436,7 +436,7 @@ namespace TelePrompter
             // A wheel turned away from the user gives a positive Delta. After negation that raises
             // the speed, and turning it toward the user lowers it, one step per notch event.
             delta = -(int)(float)e.Delta;
-            int speed = (int)speeedSlider.Value;
+            int speed = (int)speedSlider.Value;
 
             if (delta > 0)
             {
@@ -449,17 +449,17 @@ namespace TelePrompter
 
             // The value is clamped to the slider range, so the wheel never pushes Data.speed past
             // 1 to 100.
-            if (speed > speeedSlider.Maximum)
+            if (speed > speedSlider.Maximum)
             {
-                speed = (int)speeedSlider.Maximum;
+                speed = (int)speedSlider.Maximum;
             }
 
-            if (speed < speeedSlider.Minimum)
+            if (speed < speedSlider.Minimum)
             {
-                speed = (int)speeedSlider.Minimum;
+                speed = (int)speedSlider.Minimum;
             }
 
-            speeedSlider.Value = speed;
+            speedSlider.Value = speed;
 
             Functions.ShowNavigation(true);
         }
@@ -515,9 +515,9 @@ namespace TelePrompter
 
         private void slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (sender == speeedSlider)
+            if (sender == speedSlider)
             {
-                Data.speed = (int)speeedSlider.Value;
+                Data.speed = (int)speedSlider.Value;
 
                 if (sb != null)
                 {
@@ -653,16 +653,16 @@ namespace TelePrompter
             // inc/dec speed
             if (e.Key == Key.Right || e.Key == Key.PageUp)
             {
-                if (speeedSlider.Value < speeedSlider.Maximum)
+                if (speedSlider.Value < speedSlider.Maximum)
                 {
-                    speeedSlider.Value += 1;
+                    speedSlider.Value += 1;
                 }
             }
             if (e.Key == Key.Left || e.Key == Key.PageDown)
             {
-                if (speeedSlider.Value > speeedSlider.Minimum)
+                if (speedSlider.Value > speedSlider.Minimum)
                 {
-                    speeedSlider.Value -= 1;
+                    speedSlider.Value -= 1;
                 }
             }
 
