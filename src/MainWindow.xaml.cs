@@ -313,9 +313,9 @@ namespace TelePrompter
             sliderIsBeingMoved = false;
         }
 
-        internal void SetHudAnimation(HudAnimation selectedIndex)
+        internal void SetHudAnimation(HudAnimation hudAnimation)
         {
-            Data.hudAnimation = selectedIndex;
+            Data.hudAnimation = hudAnimation;
 
             Storyboard sbMoveIn = this.Resources["moveIn"] as Storyboard;
             sbMoveIn.Begin();
