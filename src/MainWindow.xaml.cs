@@ -281,7 +281,7 @@ namespace TelePrompter
             }
 
             double total = totalTime.TotalSeconds;
-            double current = ((TimeSpan)currentTime).TotalSeconds;
+            double current = currentTime.Value.TotalSeconds;
 
             // Ceiling means any progress shows at least 1 %. The clamp catches the last tick,
             // where rounding can exceed 100.
@@ -307,7 +307,7 @@ namespace TelePrompter
 
             if (!resized)
             {
-                positionSlider.Value = (int)percent;
+                positionSlider.Value = percent;
             }
 
             sliderIsBeingMoved = false;
@@ -435,7 +435,7 @@ namespace TelePrompter
         {
             // A wheel turned away from the user gives a positive Delta. After negation that raises
             // the speed, and turning it toward the user lowers it, one step per notch event.
-            delta = -(int)(float)e.Delta;
+            delta = -e.Delta;
             int speed = (int)speedSlider.Value;
 
             if (delta > 0)
@@ -521,9 +521,7 @@ namespace TelePrompter
 
                 if (sb != null)
                 {
-                    double speedDivide = (Data.speed) / 20.0;
-
-                    sb.SetSpeedRatio(this, speedDivide);
+                    sb.SetSpeedRatio(this, Data.speed / 20.0);
                 }
             }
             if (sender == positionSlider)

@@ -61,9 +61,8 @@ namespace TelePrompter {
             nint result = IntPtr.Zero;
             SetLastError(0);
             if (IntPtr.Size == 4) {
-                var tempResult = SetWindowLong_1(hWnd, nIndex, dwNewLong);
+                result = new IntPtr(SetWindowLong_1(hWnd, nIndex, dwNewLong));
                 error = Marshal.GetLastWin32Error();
-                result = new IntPtr(tempResult);
             } else {
                 result = SetWindowLongPtr(hWnd, nIndex, dwNewLong);
                 error = Marshal.GetLastWin32Error();
