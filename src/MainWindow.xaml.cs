@@ -384,7 +384,7 @@ namespace TelePrompter
 
             // A slider value of 20 is normal speed. The slider range of 1 to 100 maps to ratios
             // from 0.05 to 5, so 40 doubles the speed and the 40 s example above takes 20 s.
-            double ratio = Data.speed / 20.0;
+            double ratio = Data.speed / (double)ratioQuotient;
 
             sb.SetSpeedRatio(this, ratio);
 
@@ -521,7 +521,7 @@ namespace TelePrompter
 
                 if (sb != null)
                 {
-                    sb.SetSpeedRatio(this, Data.speed / 20.0);
+                    sb.SetSpeedRatio(this, Data.speed / (double)ratioQuotient);
                 }
             }
             if (sender == positionSlider)
