@@ -51,7 +51,7 @@ namespace TelePrompter {
         static extern nint SetWindowLongPtr(nint hWnd, int nIndex, int dwNewLong);
 
         [DllImport("user32.dll", EntryPoint = "SetWindowLong", SetLastError = true)]
-        static extern int SetWindowLong_1(nint hWnd, int nIndex, int dwNewLong);
+        static extern int SetWindowLong32(nint hWnd, int nIndex, int dwNewLong);
 
         [DllImport("kernel32.dll")]
         public static extern void SetLastError(int dwErrorCode);
@@ -61,7 +61,7 @@ namespace TelePrompter {
             nint result = IntPtr.Zero;
             SetLastError(0);
             if (IntPtr.Size == 4) {
-                result = new IntPtr(SetWindowLong_1(hWnd, nIndex, dwNewLong));
+                result = new IntPtr(SetWindowLong32(hWnd, nIndex, dwNewLong));
                 error = Marshal.GetLastWin32Error();
             } else {
                 result = SetWindowLongPtr(hWnd, nIndex, dwNewLong);
